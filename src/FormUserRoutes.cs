@@ -391,6 +391,7 @@ namespace TrainScheduler
                 // Only the first route is requested here; ScheduleSaved2 requests each following
                 // one.
                 UserRoutes.ScheduleSaved += new TrainScheduleDelegate(this.UserRoutes_ScheduleSaved2);
+                this.index_update = 0;
                 UserRoutes.UpdateSchedule(0);
             }
         }

@@ -12,7 +12,7 @@ public class ProgramConfig
     {
         // The config file sits next to the executable and takes its name with ".cfg.xml", so
         // "app.exe" uses "app.cfg.xml".
-        ConfigFilePath = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase), Path.GetFileNameWithoutExtension(Assembly.GetExecutingAssembly().GetName().CodeBase) + ".cfg.xml");
+        ConfigFilePath = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), Path.GetFileNameWithoutExtension(Assembly.GetExecutingAssembly().Location) + ".cfg.xml");
         try
         {
             Stream configStrm = new FileStream(ConfigFilePath, FileMode.Open, FileAccess.Read);

@@ -23,7 +23,7 @@ namespace TrainScheduler
         {
             // The file is loaded once. If it is missing or malformed, the static constructor
             // throws and every later call fails.
-            string fileValueData = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase), "trainways.xml");
+            string fileValueData = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "trainways.xml");
 
             XmlDocument xmldoc = new XmlDocument();
             xmldoc.Load(fileValueData);

@@ -23,7 +23,7 @@ namespace TrainScheduler
 		static UserRoutes()
 		{
 			// The folder "UserRoutes" next to the executable, created on first use.
-			UserRoutesDir=Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase),"UserRoutes");
+			UserRoutesDir=Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location),"UserRoutes");
 			
 			if (!Directory.Exists(UserRoutesDir)) Directory.CreateDirectory(UserRoutesDir);
 			string[] UserRouteFiles;
