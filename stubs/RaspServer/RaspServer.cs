@@ -63,7 +63,8 @@ namespace RaspServer
                 string[] parts = line.Split('|');
                 if (parts.Length == 1)
                 {
-                    Names[line.Substring(0, line.IndexOf('='))] = line.Substring(line.IndexOf('=') + 1);
+                    int equals = line.IndexOf('=');
+                    Names[line.Substring(0, equals)] = line.Substring(equals + 1);
                     continue;
                 }
                 Train train = new Train();
@@ -77,8 +78,9 @@ namespace RaspServer
                 train.StopTimes = new string[stops.Length];
                 for (int i = 0; i < stops.Length; i++)
                 {
-                    train.StopIds[i] = stops[i].Split(' ')[0];
-                    train.StopTimes[i] = stops[i].Split(' ')[1];
+                    string[] stop = stops[i].Split(' ');
+                    train.StopIds[i] = stop[0];
+                    train.StopTimes[i] = stop[1];
                 }
                 Trains.Add(train);
             }
