@@ -107,7 +107,7 @@ namespace TrainScheduler
 			{
 				System.Drawing.Imaging.ImageAttributes imageAttributes = new System.Drawing.Imaging.ImageAttributes();
 				imageAttributes.SetColorKey(Color.White, Color.White);
-				g.DrawImage(image, new Rectangle(0, 0, size.Width, size.Height), 0, 0, image.Width, image.Height, GraphicsUnit.Pixel);
+				g.DrawImage(image, new Rectangle(0, 0, size.Width, size.Height), 0, 0, image.Width, image.Height, GraphicsUnit.Pixel, imageAttributes);
 			}
 			
 			return Img;

@@ -259,7 +259,8 @@ namespace TrainScheduler
 
         /// <summary>
         /// Subscribes before starting the update, so a save raised during UpdateSchedule is not
-        /// missed. The list is hidden and Edit is disabled until the save event restores them.
+        /// missed. The list is hidden and Edit is disabled until the save event or the exit item
+        /// restores them.
         /// </summary>
         private void UpdateRoute_OnClick(object Sender, bool Checked)
         {
@@ -291,6 +292,11 @@ namespace TrainScheduler
             // list and does not close the form.
             if (!this.itemEdit.Enabled)
             {
+                this.timer1.Enabled = false;
+                this.label1.Visible = false;
+                this.kListControl1.Visible = true;
+                UserRoutes.ScheduleSaved -= new TrainScheduleDelegate(UserRoutes_ScheduleSaved);
+                UserRoutes.ScheduleSaved -= new TrainScheduleDelegate(UserRoutes_ScheduleSaved2);
                 ShowRoutes();
                 return;
             }
@@ -338,10 +344,10 @@ namespace TrainScheduler
         {
             FormAddRoute frmAddRoute = new FormAddRoute();
             // FormAddRoute returns Yes only after the new route's schedule was saved with trains.
-            // The new route is then the last entry in StoredRoutes, and it is opened at once.
+            // The new route is then the current entry in StoredRoutes, and it is opened at once.
             if (frmAddRoute.ShowDialog() == DialogResult.Yes)
             {
-                FormTrainSchedule frmTrainSchedule1 = new FormTrainSchedule(UserRoutes.StoredRoutes[UserRoutes.StoredRoutes.Length - 1]);
+                FormTrainSchedule frmTrainSchedule1 = new FormTrainSchedule(UserRoutes.StoredRoutes[UserRoutes.CurrentSheduleIndex]);
                 frmTrainSchedule1.ShowDialog();
                 frmTrainSchedule1.Dispose();
                 ShowRoutes();
@@ -607,7 +613,8 @@ namespace TrainScheduler
         }
 
         /// <summary>
-        /// Inputs are re-enabled whatever the outcome, so a failed load can be retried. Setting
+        /// Inputs are re-enabled whatever the outcome, so a failed load can be retried; the finish
+        /// line only while the other-line box is checked. Setting
         /// DialogResult on the modal dialog closes it.
         /// </summary>
         private void UserRoutes_ScheduleSaved(UserSchedule Schedule)
@@ -619,7 +626,7 @@ namespace TrainScheduler
             }
             this.timer1.Enabled = false;
             this.cbWayStart.Enabled = true;
-            this.cbWayFinish.Enabled = true;
+            this.cbWayFinish.Enabled = this.chckOtherWay.Checked;
             this.cbStationStart.Enabled = true;
             this.cbStationFinish.Enabled = true;
             this.label1.Enabled = true;

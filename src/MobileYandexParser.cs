@@ -51,11 +51,17 @@ namespace TrainScheduler
 
             StreamReader objReader = new StreamReader(objStream, Encoding.UTF8);
 
-            string page = objReader.ReadToEnd();
-
-            objReader.Close();
-            objStream.Close();
-            response.Close();
+            string page;
+            try
+            {
+                page = objReader.ReadToEnd();
+            }
+            finally
+            {
+                objReader.Close();
+                objStream.Close();
+                response.Close();
+            }
 
             int start = page.IndexOf("<ul class=\"b-holster b-schedule-electric-train\">");
 

@@ -126,18 +126,19 @@ namespace TrainScheduler
 
 		static void GetTodayCurrentSchedule(object Shedule)
 		{
+			int idx=(int)Shedule;
 			// Passed by ref, so the parser updates the stored entry in place. Source is stamped
 			// only on success.
-			if (Parser.GetTodayShedule(ref StoredRoutes[CurrentSheduleIndex]))
+			if (Parser.GetTodayShedule(ref StoredRoutes[idx]))
 			{
-				StoredRoutes[CurrentSheduleIndex].Source=ProgramConfig.Current.SheduleSource;
+				StoredRoutes[idx].Source=ProgramConfig.Current.SheduleSource;
 			}
 			else
 			{
 				MessageBox.Show("Ошибка загрузки расписания!");
 			}
 			// Raised on failure as well, so waiting forms leave their loading state.
-			if (ScheduleSaved_!=null) ScheduleSaved_(StoredRoutes[CurrentSheduleIndex]);
+			if (ScheduleSaved_!=null) ScheduleSaved_(StoredRoutes[idx]);
 		}
 
 		/// <summary>
@@ -179,13 +180,18 @@ namespace TrainScheduler
 			if (Parser.UpdateFromServer(ref currentSchedule))
 			{
 				// Named after the two station captions, so adding the same pair again overwrites
-				// that file.
+				// that file and replaces its entry.
 				currentSchedule.ScheduleFileName=Path.Combine(UserRoutesDir, currentSchedule.StationStart+"-"+currentSchedule.StationFinish+".xml");
 				if (SaveRoute(currentSchedule))
 				{
-					Array.Resize(ref StoredRoutes, StoredRoutes.Length+1);
-					StoredRoutes[StoredRoutes.Length-1]=currentSchedule;
-					CurrentSheduleIndex=StoredRoutes.Length-1;
+					int idx=Array.FindIndex(StoredRoutes, delegate(UserSchedule route) { return route.ScheduleFileName==currentSchedule.ScheduleFileName; });
+					if (idx==-1)
+					{
+						Array.Resize(ref StoredRoutes, StoredRoutes.Length+1);
+						idx=StoredRoutes.Length-1;
+					}
+					StoredRoutes[idx]=currentSchedule;
+					CurrentSheduleIndex=idx;
 				}
 				else
 				{
@@ -234,6 +240,11 @@ namespace TrainScheduler
 					else if (node.Name=="StFinishID")
 					{
 						header.StFinishID=node.FirstChild.Value;
+
+					}
+					else if (node.Name=="DirectionID")
+					{
+						header.DirectionID=node.FirstChild.Value;
 
 					}
 					else if (node.Name == "DateOfSchedule")
@@ -285,11 +296,14 @@ namespace TrainScheduler
 				}
 				catch (Exception)
 				{
+					SWriter.Close();
+					return false;
 				}
 				SWriter.Close();
 			}
 			catch (Exception)
 			{
+				return false;
 			}
 			return true;
 		}
@@ -301,7 +315,12 @@ namespace TrainScheduler
 			if (Parser.UpdateFromServer(ref StoredRoutes[idx]))
 			{
 				StoredRoutes[idx].Source = ProgramConfig.Current.SheduleSource;
-				SaveRoute(StoredRoutes[idx]);
+				if (!SaveRoute(StoredRoutes[idx]))
+				{
+					// Null Trains tells subscribers that nothing was saved.
+					StoredRoutes[idx].Trains = null;
+					MessageBox.Show("Ошибка сохранения расписания!");
+				}
 			}
 			else
 			{

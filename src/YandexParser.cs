@@ -59,11 +59,17 @@ namespace TrainScheduler
 
             StreamReader objReader = new StreamReader(objStream, Encoding.UTF8);
 
-            string page = objReader.ReadToEnd();
-
-            objReader.Close();
-            objStream.Close();
-            response.Close();
+            string page;
+            try
+            {
+                page = objReader.ReadToEnd();
+            }
+            finally
+            {
+                objReader.Close();
+                objStream.Close();
+                response.Close();
+            }
 
             int start = page.IndexOf("<tbody");
 
@@ -146,7 +152,7 @@ namespace TrainScheduler
                 if (xmlnod.ChildNodes.Count > 5)
                 {
                     newTrain.Mode = xmlnod.ChildNodes[5].ChildNodes[0].FirstChild.InnerText.Trim();
-                    if (xmlnod.ChildNodes[5].ChildNodes[0].ChildNodes.Count > 1)
+                    if (xmlnod.ChildNodes[5].ChildNodes[0].ChildNodes.Count > 2)
                     {
                         newTrain.Notes = xmlnod.ChildNodes[5].ChildNodes[0].ChildNodes[2].FirstChild.Value.Trim();
                     }

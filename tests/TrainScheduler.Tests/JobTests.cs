@@ -91,6 +91,20 @@ namespace TrainScheduler.Tests
         }
 
         [Fact]
+        public void Job2_FailedLoadGivesTheInputsBackAndKeepsTheFinishLineMirrored()
+        {
+            FormAddRoute form = new FormAddRoute();
+            AppFixture.Call(form, "FormAddRoute_Load", form, EventArgs.Empty);
+            AppFixture.Field<ComboBox>(form, "cbWayStart").SelectedIndex = 1;
+
+            AppFixture.Call(form, "UserRoutes_ScheduleSaved", new UserSchedule());
+            AppFixture.Call(form, "FormAddRoute_Closing", form, new System.ComponentModel.CancelEventArgs());
+
+            Assert.True(AppFixture.Field<ComboBox>(form, "cbStationStart").Enabled);
+            Assert.False(AppFixture.Field<ComboBox>(form, "cbWayFinish").Enabled);
+        }
+
+        [Fact]
         public void Job3_ScheduleWindowShowsRowsCountdownsAndNearestTrain()
         {
             UserSchedule schedule = ScheduleRules.Schedule(0,
@@ -172,14 +186,18 @@ namespace TrainScheduler.Tests
                 AddRoute(way, 0, way, station);
                 File.SetLastWriteTime(RouteFile("Москва (Курский вокзал)", finish), new DateTime(2020, 1, 1));
                 FormUserRoutes form = new FormUserRoutes();
+                form.Show();
                 AppFixture.Call(form, "itemUpdateRoute_Click", form, EventArgs.Empty);
                 MyManilaPanelCheckBoxItem pick = Rows(form).Cast<MyManilaPanelCheckBoxItem>().Single(r => r.MainText == "Москва (Курский вокзал) - " + finish);
 
                 UserSchedule updated = AppFixture.Saved(() => AppFixture.Call(form, "UpdateRoute_OnClick", pick, true));
+                // The form's own handler runs next, on this thread once it is pumped.
+                while (AppFixture.Field<Label>(form, "label1").Visible) Application.DoEvents();
 
                 Assert.Equal(DateTime.Today, updated.DateOfSchedule.Date);
                 Assert.True(File.GetLastWriteTime(RouteFile("Москва (Курский вокзал)", finish)) > DateTime.Now.AddMinutes(-5));
-                Assert.Equal("Обновлено " + DateTime.Today.ToString("dd.MM.yyyy"), Rows(form).Single(r => r.MainText == pick.MainText).SecondaryText);
+                Assert.Equal("Обновлено " + DateTime.Today.ToString("dd.MM.yyyy"), Rows(form).Cast<MyManilaPanelItem>().Single(r => r.MainText == pick.MainText).SecondaryText);
+                form.Close();
             }
             finally
             {

@@ -109,10 +109,10 @@ namespace TrainScheduler.Tests
         }
 
         [Fact]
-        public void YandexParserCutsALongDepartureToHoursAndMinutes()
+        public void YandexParserCutsALongDepartureAndReadsDaysWithoutANote()
         {
             string page = "<html><body><table><tbody><tr><td><span>1</span><a>А - Б</a></td><td><div><span>отпр. 06:10</span></div><div></div></td>"
-                + "<td><div><span>06:40</span></div></td><td></td><td><div>без остановок</div></td></tr></tbody></table></body></html>";
+                + "<td><div><span>06:40</span></div></td><td></td><td><div>без остановок</div></td><td><div><span>ежедневно</span><br/></div></td></tr></tbody></table></body></html>";
             HttpListener listener = new HttpListener();
             int port = 19000 + new Random().Next(1000);
             listener.Prefixes.Add("http://*:" + port + "/");
@@ -131,7 +131,7 @@ namespace TrainScheduler.Tests
                 UserSchedule schedule = Route("2000001", "2000105");
 
                 Assert.True(new YandexParser().UpdateFromServer(ref schedule));
-                Assert.Equal("06:10", schedule.Trains.Single().Start);
+                Assert.Equal(new[] { "06:10", "ежедневно", "" }, new[] { schedule.Trains.Single().Start, schedule.Trains.Single().Mode, schedule.Trains.Single().Notes });
             }
             finally
             {
@@ -145,14 +145,23 @@ namespace TrainScheduler.Tests
         {
             string file = Path.Combine(Path.GetTempPath(), "header-test.xml");
             File.WriteAllText(file, "<?xml version=\"1.0\"?><UserSchedule><StationStart>Люблино</StationStart><StFinishID>2000105</StFinishID>"
-                + "<DateOfSchedule>вчера</DateOfSchedule><Source>1</Source><Trains><RouteTrain /></Trains></UserSchedule>");
+                + "<DirectionID>msk_kursk</DirectionID><DateOfSchedule>вчера</DateOfSchedule><Source>1</Source><Trains><RouteTrain /></Trains></UserSchedule>");
 
             UserSchedule header = (UserSchedule)AppFixture.Call(typeof(UserRoutes), "LoadHeader", file);
 
-            Assert.Equal(new[] { file, "Люблино", "2000105" }, new[] { header.ScheduleFileName, header.StationStart, header.StFinishID });
+            Assert.Equal(new[] { file, "Люблино", "2000105", "msk_kursk" }, new[] { header.ScheduleFileName, header.StationStart, header.StFinishID, header.DirectionID });
             Assert.Equal(0, header.Source);
             Assert.Null(header.Trains);
             File.Delete(file);
+        }
+
+        [Fact]
+        public void SaveRouteFailsWhenTheFileCannotBeWritten()
+        {
+            UserSchedule schedule = Route("2000001", "2000105");
+            schedule.ScheduleFileName = Path.GetTempPath();
+
+            Assert.False((bool)AppFixture.Call(typeof(UserRoutes), "SaveRoute", schedule));
         }
 
         [Fact]
