@@ -294,12 +294,10 @@ namespace TrainScheduler
 					XmlSerializer xmls=new XmlSerializer(typeof(UserSchedule));
 					xmls.Serialize(SWriter, TrainSchedule);
 				}
-				catch (Exception)
+				finally
 				{
 					SWriter.Close();
-					return false;
 				}
-				SWriter.Close();
 			}
 			catch (Exception)
 			{
