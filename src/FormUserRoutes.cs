@@ -21,7 +21,7 @@ namespace TrainScheduler
         private MenuItem itemExit;
         private int index_update;
         private Timer timer1;
-        private int LabelText;
+        private int LabelState;
         private ManilaHeader manilaHeader1;
         private Label label1;
         private MenuItem itemUpdateAll;
@@ -362,7 +362,7 @@ namespace TrainScheduler
         /// </summary>
         private void timer1_Tick(object sender, EventArgs e)
         {
-            switch (this.LabelText)
+            switch (this.LabelState)
             {
                 case 0:
                     this.label1.Text = "Загрузка расписания";
@@ -377,12 +377,12 @@ namespace TrainScheduler
                     this.label1.Text = "Загрузка расписания...";
                     break;
             }
-            if (this.LabelText == 3)
+            if (this.LabelState == 3)
             {
-                this.LabelText = 0;
+                this.LabelState = 0;
                 return;
             }
-            this.LabelText++;    
+            this.LabelState++;    
         }
 
         private void itemUpdateAll_Click(object sender, EventArgs e)
