@@ -574,7 +574,7 @@ namespace TrainScheduler
             this.chckOtherWay.Size = new System.Drawing.Size(152, 22);
             this.chckOtherWay.TabIndex = 8;
             this.chckOtherWay.Text = "Направление другое";
-            this.chckOtherWay.CheckStateChanged += new System.EventHandler(this.checkBox1_CheckStateChanged);
+            this.chckOtherWay.CheckStateChanged += new System.EventHandler(this.chckOtherWay_CheckStateChanged);
             // 
             // FormAddRoute
             // 
@@ -780,7 +780,7 @@ namespace TrainScheduler
             }
         }
 
-        private void checkBox1_CheckStateChanged(object sender, EventArgs e)
+        private void chckOtherWay_CheckStateChanged(object sender, EventArgs e)
         {
             // Unchecking does not re-sync the finish side; that happens on the next start-line
             // change.
