@@ -124,9 +124,9 @@ namespace TrainScheduler
 			ThreadPool.QueueUserWorkItem(new WaitCallback(GetTodayCurrentSchedule), CurrentSheduleIndex);
 		}
 
-		static void GetTodayCurrentSchedule(object Shedule)
+		static void GetTodayCurrentSchedule(object ScheduleIndex)
 		{
-			int idx=(int)Shedule;
+			int idx=(int)ScheduleIndex;
 			// Passed by ref, so the parser updates the stored entry in place. Source is stamped
 			// only on success.
 			if (Parser.GetTodayShedule(ref StoredRoutes[idx]))
@@ -146,12 +146,12 @@ namespace TrainScheduler
 		/// </summary>
 		private class NewRouteArg
 		{
-			public NewRouteArg(int Way1, int StationStart, int Way2, int StationFinish)
+			public NewRouteArg(int WayStart, int StationStart, int WayFinish, int StationFinish)
 			{
 				this.Start=StationStart;
 				this.Finish=StationFinish;
-				this.WayStart=Way1;
-				this.WayFinish=Way2;
+				this.WayStart=WayStart;
+				this.WayFinish=WayFinish;
 			}
 
 			public int Start;
