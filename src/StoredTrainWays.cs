@@ -23,10 +23,10 @@ namespace TrainScheduler
         {
             // The file is loaded once. If it is missing or malformed, the static constructor
             // throws and every later call fails.
-            string fileValueData = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "trainways.xml");
+            string trainWaysFile = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "trainways.xml");
 
             XmlDocument xmldoc = new XmlDocument();
-            xmldoc.Load(fileValueData);
+            xmldoc.Load(trainWaysFile);
             // LastChild is the root element, since any XML declaration comes before it.
             RootNode = xmldoc.LastChild;
         }
@@ -39,7 +39,7 @@ namespace TrainScheduler
             foreach (XmlNode way in RootNode.ChildNodes[ProgramConfig.Current.City].ChildNodes)
             {
                 // Every way needs a caption attribute, or this throws.
-                tmpWays.Add(((XmlNode)way.Attributes["caption"]).Value.ToString());
+                tmpWays.Add(way.Attributes["caption"].Value);
             }
 
             return (string[])tmpWays.ToArray(typeof(string));
@@ -47,20 +47,20 @@ namespace TrainScheduler
 
         public static string[] GetCityList()
         {
-            ArrayList tmpWays = new ArrayList();
+            ArrayList tmpCities = new ArrayList();
 
-            foreach (XmlNode way in RootNode.ChildNodes)
+            foreach (XmlNode city in RootNode.ChildNodes)
             {
-                tmpWays.Add(((XmlNode)way.Attributes["caption"]).Value.ToString());
+                tmpCities.Add(city.Attributes["caption"].Value);
             }
 
-            return (string[])tmpWays.ToArray(typeof(string));
+            return (string[])tmpCities.ToArray(typeof(string));
         }
 
         public static string GetDirection(int Way)
         {
             // This value becomes the direction parameter of the mobile request.
-            return ((XmlNode)RootNode.ChildNodes[ProgramConfig.Current.City].ChildNodes[Way].Attributes["direction"]).Value;
+            return RootNode.ChildNodes[ProgramConfig.Current.City].ChildNodes[Way].Attributes["direction"].Value;
         }
 
         public static TrainStation[] GetStations(int Way)
@@ -89,7 +89,7 @@ namespace TrainScheduler
             {
                 // The caption is the station node's text.
                 Station.Caption = RootNode.ChildNodes[ProgramConfig.Current.City].ChildNodes[Way].ChildNodes[Index].FirstChild.Value;
-                Station.StationID = ((XmlNode)RootNode.ChildNodes[ProgramConfig.Current.City].ChildNodes[Way].ChildNodes[Index].Attributes["id"]).Value;
+                Station.StationID = RootNode.ChildNodes[ProgramConfig.Current.City].ChildNodes[Way].ChildNodes[Index].Attributes["id"].Value;
             }
             catch
             {
