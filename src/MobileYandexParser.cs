@@ -121,7 +121,7 @@ namespace TrainScheduler
                 RouteTrain newTrain = new RouteTrain();
                 // A "sputnik" class on the first child marks type 1. If that attribute is missing,
                 // the whole fetch fails.
-                if (((string)((XmlAttribute)xmlnod.ChildNodes[0].Attributes["class"]).Value).ToString().Contains("sputnik"))
+                if (xmlnod.ChildNodes[0].Attributes["class"].Value.Contains("sputnik"))
                 {
                     newTrain.Type = 1;
                 }
