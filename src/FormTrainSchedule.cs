@@ -77,8 +77,7 @@ namespace TrainScheduler
 			// thread and blocks the worker until it returns.
 			if (this.InvokeRequired)
 			{
-				TrainScheduleDelegate scheduleSaved=new TrainScheduleDelegate(UserRoutes_ScheduleSaved);
-				this.Invoke(scheduleSaved,new object[]{Schedule});
+				this.Invoke(new TrainScheduleDelegate(UserRoutes_ScheduleSaved),new object[]{Schedule});
 				return;
 			}
 
