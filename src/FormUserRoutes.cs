@@ -614,8 +614,8 @@ namespace TrainScheduler
 
         /// <summary>
         /// Inputs are re-enabled whatever the outcome, so a failed load can be retried; the finish
-        /// line only while the other-line box is checked. Setting
-        /// DialogResult on the modal dialog closes it.
+        /// line only while the other-line box is checked. Setting DialogResult on the modal
+        /// dialog closes it.
         /// </summary>
         private void UserRoutes_ScheduleSaved(UserSchedule Schedule)
         {
